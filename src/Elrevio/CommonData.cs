@@ -26,7 +26,8 @@ namespace Elrevio
         {
             SPSeries = 0,
             SCSeries = 1,
-            SGSeries = 2
+            SGSeries = 2,
+            None = 3
         }
 
         public static ModelList SelectModel = ModelList.SPSeries;

@@ -189,9 +189,8 @@ namespace Elrevio
                 // folder on start-up.
                 foreach (string fi in Directory.GetFiles(tmpPath))
                 {
-                    // The name passed on still starts with the backslash; Publish adds a separator
-                    // of its own, which gives a doubled separator in the path.
-                    Publish(fi.Substring(fi.LastIndexOf("\\")));
+                    // Only the file name is passed on; Publish adds the folders itself.
+                    Publish(Path.GetFileName(fi));
                 }
             }
         }

@@ -6,6 +6,8 @@ using SANModbusRTU;
 
 namespace ValleVan
 {
+    delegate void CompleteEventHandler(int errorCode);
+
     /// <summary>
     /// Wraps the Modbus RTU base class for a single meter. It turns each ReadCommandList entry into
     /// a holding-register read and decodes the replies into DataBlock.
@@ -23,7 +25,8 @@ namespace ValleVan
             ModelName = 0x0003,
             MeasurementUnit = 0x0033,
             MeasurementValue = 0x0036,
-            TemperatureValue = 0x0038
+            TemperatureValue = 0x0038,
+            NONE = 0x0000
         }
         #endregion
         public Jallevan_DataBlock DataBlock = new Jallevan_DataBlock();
