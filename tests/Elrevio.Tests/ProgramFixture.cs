@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Threading;
-using Elrevio;
 using ValleVan;
 using Xunit;
 
