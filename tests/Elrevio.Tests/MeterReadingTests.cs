@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO.Ports;
 using System.Linq;
+using System.Threading;
 using ValleVan;
 using Xunit;
 
@@ -108,6 +109,8 @@ namespace Elrevio.Tests
             meter.Request(1, 0x03, 0x0100, 1);
             Assert.True(codes.TryTake(out received, 5000));
             Assert.Equal(2, received);
+            // IsBusy clears only after the handlers return.
+            Assert.True(SpinWait.SpinUntil(() => !meter.IsBusy, 5000));
             meter.Request(1, JallevanCOM.ReadCommandList.MeasurementValue);
             Assert.True(codes.TryTake(out received, 5000));
             Assert.Equal(0, received);
