@@ -34,6 +34,8 @@ namespace Elrevio
                 FileName = fileName;
                 //開始時刻
                 StartDate = DateTime.Now;
+                //ファイル名の日付
+                _SamplingDate = StartDate.ToString("yyMMdd");
                 //データ取り込み用タイマーの設定
                 tmrSampling_Initialize();
                 tmrSampling.Start();
@@ -138,11 +140,12 @@ namespace Elrevio
                 _SamplingDate = date;
 
             // On a new day the current file is moved out of the temp folder before this row is
-            // written, so the row goes into a new file of the same name.
+            // written, and the rows go on in a new file named for the new day.
             if (_SamplingDate != date)
             {
                 //ファイル名確定
                 FileManager.FilePublish(FileName);
+                FileName = FileName.Replace(_SamplingDate, date);
             }
 
             _SamplingDate = date;

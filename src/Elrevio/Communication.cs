@@ -55,6 +55,7 @@ namespace Elrevio
         /// </summary>
         public void Start()
         {
+            _RequestComStop = false;
             if (!ControlTimer.IsEnabled) ControlTimer.Start();
         }
         /// <summary>
@@ -247,6 +248,7 @@ namespace Elrevio
                     // Applies the new model's line settings through the usual change request, so
                     // the next idle tick disconnects and reconnects with them.
                     SetComSetting(_ComPortName, _SlaveAddress, CommonData.SelectModel);
+                    TotalErrorCount++;
                 }
                 else
                 {

@@ -46,7 +46,7 @@ namespace Elrevio
                 // ファイル終端まで処理を繰り返す
                 while (sr.Peek() != -1)
                 {
-                    string[] arrData = sr.ReadLine().Split('=');
+                    string[] arrData = sr.ReadLine().Split(new char[] { '=' }, 2);
                     try
                     {
                         tmpFileData.Add(arrData[1]);
@@ -81,14 +81,13 @@ namespace Elrevio
             strFilePath = strPath + "\\" + strFilename;
             try
             {
-                StreamWriter sw = new StreamWriter(strFilePath,false,Encoding.Default);
-
-                for(int i = 0;i < WriteData.Count;++i)
+                using (StreamWriter sw = new StreamWriter(strFilePath,false,Encoding.Default))
                 {
-                    sw.WriteLine(WriteData[i]);
+                    for(int i = 0;i < WriteData.Count;++i)
+                    {
+                        sw.WriteLine(WriteData[i]);
+                    }
                 }
-
-                sw.Close();
             }
             catch
             {
@@ -297,16 +296,16 @@ namespace Elrevio
 
         /// <summary>
         /// Waits for the previous publish thread to finish before starting a new one, so only one
-        /// move runs at a time.
+        /// move runs at a time and each thread has read its own file name.
         /// </summary>
         public static void FilePublish(string strFileName)
         {
-            _FileName = strFileName;
-
             if (_Thread != null)
             {
                 _Thread.Join();
             }
+
+            _FileName = strFileName;
 
             _Thread = new Thread(new ThreadStart(Create));
             _Thread.Start();

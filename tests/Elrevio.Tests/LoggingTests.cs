@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace Elrevio.Tests
@@ -21,6 +22,43 @@ namespace Elrevio.Tests
             ProgramFixture.Pump(TimeSpan.FromSeconds(2), () => false);
             CommonData.LoggingStop();
             ProgramFixture.PublishedFile("Csv_" + CommonData.ModelName + "_" + DateTime.Now.ToString("yyMMdd") + "-02.csv");
+        }
+
+        [Fact]
+        public void ANewDayPublishesTheDaysFileAndGoesOnInOneNamedForTheNewDay()
+        {
+            foreach (string old in Directory.GetFiles(CommonData.AppPath, "Day_*.csv"))
+                FileManager.DeleteFile(old);
+            CommonData.Name = "Day";
+            // 00:00:00 is the only multiple, and the timer skips it: rows come from the calls below.
+            CommonData.SamplingTime = 86400;
+            object logging = typeof(CommonData).GetField("Logging", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            MethodInfo sampling = typeof(CSVLogging).GetMethod("Sampling", BindingFlags.NonPublic | BindingFlags.Instance);
+            DateTime today = DateTime.Now;
+
+            CommonData.LoggingStart();
+            sampling.Invoke(logging, new object[] { today });
+            sampling.Invoke(logging, new object[] { today.AddDays(1) });
+            CommonData.LoggingStop();
+
+            string prefix = "Day_" + CommonData.ModelName + "_";
+            Assert.Equal(2, File.ReadAllLines(ProgramFixture.PublishedFile(prefix + today.ToString("yyMMdd") + "-01.csv")).Length);
+            Assert.Equal(2, File.ReadAllLines(ProgramFixture.PublishedFile(prefix + today.AddDays(1).ToString("yyMMdd") + "-01.csv")).Length);
+        }
+
+        [Fact]
+        public void TwoPublishesInARowMoveBothFiles()
+        {
+            CommonData.TempFolderCreate();
+            string[] names = { "First_" + Guid.NewGuid().ToString("N") + ".csv", "Second_" + Guid.NewGuid().ToString("N") + ".csv" };
+            foreach (string name in names)
+                File.WriteAllText(Path.Combine(FileManager.TempFolderPath, name), "Time,\n");
+
+            FileManager.FilePublish(names[0]);
+            FileManager.FilePublish(names[1]);
+
+            foreach (string name in names)
+                FileManager.DeleteFile(ProgramFixture.PublishedFile(name.Replace(".csv", "-01.csv")));
         }
 
         [Fact]
