@@ -4,8 +4,6 @@ using System.IO.Ports;
 
 using ValleVan;
 
-using CommonHardData;
-
 namespace Elrevio
 {
     /// <summary>

@@ -9,7 +9,3 @@ namespace Elrevio
     delegate void MyDataRequestEventHandler(DateTime nowTime);
     public delegate void MyEventHandlerScaleChange(double scaleMax, double scaleMin);
 }
-
-namespace CommonHardData
-{
-}
