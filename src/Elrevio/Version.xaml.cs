@@ -20,7 +20,7 @@ namespace Elrevio
             this.Height = 360;
 
             lblModelName.Content = CommonData.ModelName;
-            lblSoftwareVersion.Content = GetSoftwareVertion();
+            lblSoftwareVersion.Content = GetSoftwareVersion();
         }
         private void btnInformation_Click(object sender, RoutedEventArgs e)
         {
@@ -29,18 +29,13 @@ namespace Elrevio
         private void LinkButton_Click(object sender, RoutedEventArgs e)
         {
             // Opens the link text in the default handler for that address.
-            Process.Start(LinkButton.Text.ToString());
+            Process.Start(LinkButton.Text);
         }
 
-        private string GetSoftwareVertion()
+        private string GetSoftwareVersion()
         {
-            string ver;
-
             // Reads the file version of the running executable, not the assembly version.
-            ver = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
-            
-            return ver;
-
+            return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
         }
 
     }
