@@ -20,7 +20,7 @@ namespace ValleVan
         {
             /// <summary>
             /// Each value is the start register sent in the request. ReceiveValueConvert matches
-            /// replies on the same numbers, so a change here must be made there too.
+            /// replies on these same values.
             /// </summary>
             ModelName = 0x0003,
             MeasurementUnit = 0x0033,
@@ -97,13 +97,8 @@ namespace ValleVan
         #region [ Public Method ]
         public void Request(int slaveAddress, ReadCommandList requestCode)
         {
-            ReadRequestCommand command = new ReadRequestCommand();
-            command = this.getReadRequestCommand(requestCode);
-            int functionCode = command.FunctionCode;
-            int registerNo = command.RegisterNo;
-            int registerQuantity = command.RegisterQuantity;
-            
-            base.Request(slaveAddress, functionCode, registerNo, registerQuantity);
+            ReadRequestCommand command = this.getReadRequestCommand(requestCode);
+            base.Request(slaveAddress, command.FunctionCode, command.RegisterNo, command.RegisterQuantity);
         }
         #endregion
         #region [ Private Method ]
@@ -136,7 +131,7 @@ namespace ValleVan
                     break;
                 default:
                     command.FunctionCode = 0x03;
-                    command.RegisterNo = 0x0003;
+                    command.RegisterNo = (int)ReadCommandList.ModelName;
                     command.RegisterQuantity = 0x0003;
                     break;
             }
@@ -152,11 +147,11 @@ namespace ValleVan
             string stringValue = "";
             switch (registerNo)
             {
-                case 0x0003:
+                case (int)ReadCommandList.ModelName:
                     stringValue = ByteToText(receiveValue, 0, receiveValue.Length);
                     this.DataBlock.ModelName = stringValue.Trim();
                     break;
-                case 0x0033:
+                case (int)ReadCommandList.MeasurementUnit:
                     stringValue = ByteToText(receiveValue, 0, receiveValue.Length);
                     this.DataBlock.MeasurementUnit = stringValue.Trim();
                     // Any unit text containing these ASCII spellings is replaced outright by the
@@ -167,10 +162,10 @@ namespace ValleVan
                         this.DataBlock.MeasurementUnit = "μS/cm";
 
                     break;
-                case 0x0036:
+                case (int)ReadCommandList.MeasurementValue:
                     this.DataBlock.MeasurementValue = ByteToFloat(receiveValue, 0);
                     break;
-                case 0x0038:
+                case (int)ReadCommandList.TemperatureValue:
                     this.DataBlock.TemperatureValue = ByteToFloat(receiveValue, 0);
                     break;
             }
@@ -182,14 +177,12 @@ namespace ValleVan
         /// </summary>
         private float ByteToFloat(byte[] ByteData, int StartPoint)
         {
-            float result = 0;
             byte[] bytearray = new byte[4];
             bytearray[0] = ByteData[StartPoint + 1];
             bytearray[1] = ByteData[StartPoint];
             bytearray[2] = ByteData[StartPoint + 3];
             bytearray[3] = ByteData[StartPoint + 2];
-            result = BitConverter.ToSingle(bytearray, 0);
-            return result;
+            return BitConverter.ToSingle(bytearray, 0);
         }
         /// <summary>
         /// EndPoint is exclusive. Each byte maps straight to one char. An odd length is padded with
