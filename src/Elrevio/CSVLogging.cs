@@ -109,11 +109,11 @@ namespace Elrevio
 
             // SamplingTime must be nonzero here; the constructor sets 0 and only Start replaces
             // it.
-            int mood = nowTime % SamplingTime;
+            int remainder = nowTime % SamplingTime;
 
             // The check runs about ten times per second, so this guard keeps a matching second
             // from writing more than one row.
-            if (_sampledTime != nowTime && mood == 0)
+            if (_sampledTime != nowTime && remainder == 0)
             {
                 _sampledTime = nowTime;
                 Sampling(DateTime.Now);
