@@ -207,7 +207,7 @@ namespace Elrevio
         private static void Logging_DataRequest(DateTime nowTime)
         {
             string[] name = new string[] { "Time", "Measure", "", "Temperature", "" };
-            string[] data = new string[] { DateTime.Now.ToLongTimeString(), MeasurementValue.ToString("#0.000"), MeasurementUnit.ToString(), TemperatureValue.ToString("#0.0"), TemperatureUnit.ToString() };
+            string[] data = new string[] { DateTime.Now.ToLongTimeString(), MeasurementValue.ToString("#0.000"), MeasurementUnit, TemperatureValue.ToString("#0.0"), TemperatureUnit };
 
             Logging.SetData(name, data);
             if (DataLogged != null)
