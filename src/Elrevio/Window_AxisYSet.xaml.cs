@@ -26,31 +26,31 @@ namespace Elrevio
             this.Width = 256;
             this.Height = 192;
 
-            Text_1.Focus();
-            Text_1.Text = scaleMax.ToString();
-            Text_2.Text = scaleMin.ToString();
+            Text_Max.Focus();
+            Text_Max.Text = scaleMax.ToString();
+            Text_Min.Text = scaleMin.ToString();
         }
         private void Button_OK_Click(object sender, RoutedEventArgs e)
         {
             // Both boxes are checked again on OK, since LostFocus may not have fired for the
             // focused one.
-            subInputData_Check(ref Text_1, VALUE_MIN, VALUE_MAX);
-            subInputData_Check(ref Text_2, VALUE_MIN, VALUE_MAX);
+            subInputData_Check(ref Text_Max, VALUE_MIN, VALUE_MAX);
+            subInputData_Check(ref Text_Min, VALUE_MIN, VALUE_MAX);
             if (DataChanged != null)
-                DataChanged(double.Parse(Text_1.Text),double.Parse(Text_2.Text));
+                DataChanged(double.Parse(Text_Max.Text),double.Parse(Text_Min.Text));
             Close();
         }
         private void Button_Cancel_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }
-        private void Text_1_LostFocus(object sender, RoutedEventArgs e)
+        private void Text_Max_LostFocus(object sender, RoutedEventArgs e)
         {
-            subInputData_Check(ref Text_1, VALUE_MIN, VALUE_MAX);
+            subInputData_Check(ref Text_Max, VALUE_MIN, VALUE_MAX);
         }
-        private void Text_2_LostFocus(object sender, RoutedEventArgs e)
+        private void Text_Min_LostFocus(object sender, RoutedEventArgs e)
         {
-            subInputData_Check(ref Text_2, VALUE_MIN, VALUE_MAX);
+            subInputData_Check(ref Text_Min, VALUE_MIN, VALUE_MAX);
         }
         private void subInputData_Check(ref TextBox txt, double minValue, double maxValue)
         {
