@@ -57,10 +57,10 @@ namespace Elrevio
             //小数点以下3桁対応
             double tmpValue = StringToDouble(txt.Text);
 
-            double inputValue = fncLenghCheck(tmpValue, minValue, maxValue);
+            double inputValue = fncLengthCheck(tmpValue, minValue, maxValue);
             txt.Text = inputValue.ToString();
         }
-        private double fncLenghCheck(double InData, double MinData, double MaxData)
+        private double fncLengthCheck(double InData, double MinData, double MaxData)
         {
             double OutValue = InData;
             if (OutValue > MaxData)
