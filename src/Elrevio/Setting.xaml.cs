@@ -163,16 +163,14 @@ namespace Elrevio
             int IntAlterString = 0;
             if (Length > 0)
             {
-                System.Text.StringBuilder OnlyIntData = new System.Text.StringBuilder(StringData);
-                int OnlyIntData0 = 0;
+                int digit = 0;
                 for (int i = 0; i < Length; i++)
                 {
-                    OnlyIntData0 = 0;
                     // Keeps only the digit characters, so a sign and a decimal point are dropped.
                     // Example: "-1.5s" gives 15.
-                    if (int.TryParse(OnlyIntData[i].ToString(), out OnlyIntData0))
+                    if (int.TryParse(StringData[i].ToString(), out digit))
                     {
-                        AlterString += OnlyIntData[i].ToString();
+                        AlterString += StringData[i].ToString();
                     }
                 }
             }
