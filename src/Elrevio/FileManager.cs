@@ -316,7 +316,6 @@ namespace Elrevio
         }
         public FileManager()
         {
-            return;
         }
     }
 }
