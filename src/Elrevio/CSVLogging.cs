@@ -58,7 +58,7 @@ namespace Elrevio
             }
         }
         /// <summary>
-        /// CVSデータのヘッダー
+        /// CSVデータのヘッダー
         /// </summary>
         public string[] HeaderName { get; private set; }
         /// <summary>
