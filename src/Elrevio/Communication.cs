@@ -246,13 +246,12 @@ namespace Elrevio
                     // Applies the new model's line settings through the usual change request, so
                     // the next idle tick disconnects and reconnects with them.
                     SetComSetting(_ComPortName, _SlaveAddress, CommonData.SelectModel);
-                    TotalErrorCount++;
                 }
                 else
                 {
                     _ErrorCount++;
-                    TotalErrorCount++;
                 }
+                TotalErrorCount++;
             }
 
             if(Completed != null)
