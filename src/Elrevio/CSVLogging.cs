@@ -136,8 +136,6 @@ namespace Elrevio
         private void ChangeDateCheck(DateTime nowTime)
         {
             string date = nowTime.ToString("yyMMdd");
-            if (_SamplingDate == "")
-                _SamplingDate = date;
 
             // On a new day the current file is moved out of the temp folder before this row is
             // written, and the rows go on in a new file named for the new day.
